@@ -30,8 +30,6 @@ namespace UnityEngine
         public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object =>
             Engine.objects.Where(o => includeInactive || o.activeInHierarchy)
                 .SelectMany(o => o.components.OfType<T>()).ToArray();
-
-        public override string ToString() => name;
     }
 
     public class GameObject : Object
