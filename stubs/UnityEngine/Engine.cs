@@ -21,7 +21,7 @@ namespace UnityEngine
         public static void Play()
         {
             Application.isPlaying = true;
-            foreach (MonoBehaviour behaviour in Behaviours(false)) Wake(behaviour);
+            foreach (MonoBehaviour behaviour in Behaviours()) Wake(behaviour);
         }
 
         // One frame: the fixed steps that fall in it, Start and Update, then the due coroutines.
@@ -34,7 +34,7 @@ namespace UnityEngine
             {
                 fixedTime += Time.fixedDeltaTime;
                 Time.deltaTime = Time.fixedDeltaTime;
-                foreach (MonoBehaviour behaviour in Behaviours(true)) SendIfEnabled(behaviour, "FixedUpdate");
+                foreach (MonoBehaviour behaviour in Behaviours()) SendIfEnabled(behaviour, "FixedUpdate");
                 foreach (Rigidbody body in Object.FindObjectsOfType<Rigidbody>().Where(b => !b.isKinematic))
                 {
                     body.position += body.linearVelocity * Time.fixedDeltaTime;
@@ -43,12 +43,12 @@ namespace UnityEngine
             }
             time += deltaTime;
             Time.deltaTime = deltaTime;
-            foreach (MonoBehaviour behaviour in Behaviours(true).Where(b => !b.started))
+            foreach (MonoBehaviour behaviour in Behaviours().Where(b => b.enabled && !b.started))
             {
                 behaviour.started = true;
                 SendIfEnabled(behaviour, "Start");
             }
-            foreach (MonoBehaviour behaviour in Behaviours(true)) SendIfEnabled(behaviour, "Update");
+            foreach (MonoBehaviour behaviour in Behaviours()) SendIfEnabled(behaviour, "Update");
             foreach (Coroutine coroutine in coroutines.ToArray())
             {
                 bool due = coroutine.waitFor is WaitForSeconds ? time >= coroutine.resumeTime
@@ -64,7 +64,7 @@ namespace UnityEngine
 
         public static void DrawGizmos()
         {
-            foreach (MonoBehaviour behaviour in Behaviours(true)) SendIfEnabled(behaviour, "OnDrawGizmos");
+            foreach (MonoBehaviour behaviour in Behaviours()) SendIfEnabled(behaviour, "OnDrawGizmos");
         }
 
         // Sets a serialized field, private or not, as a scene file does; Get reads one.
@@ -108,8 +108,7 @@ namespace UnityEngine
             if (behaviour.enabled && behaviour.gameObject.activeInHierarchy) Send(behaviour, message);
         }
 
-        private static MonoBehaviour[] Behaviours(bool enabledOnly) =>
-            Object.FindObjectsOfType<MonoBehaviour>().Where(b => !enabledOnly || b.enabled).ToArray();
+        private static MonoBehaviour[] Behaviours() => Object.FindObjectsOfType<MonoBehaviour>();
 
         private static FieldInfo Field(object target, string name)
         {
