@@ -48,9 +48,11 @@ public class Scene
         wall = Make("Wall", new Vector3(0f, 0f, 30f));
         wall.AddComponent<BoxCollider>();
         
-        // 트리거 구역 두 개: 첫 번째는 두 번째를 연동 트리거로 가진다. 두 번째는 콜라이더 없이 시작한다.
+        // 트리거 구역 두 개: 첫 번째는 두 번째를 연동 트리거로 가지고 정해진 시간만 이동시킨다.
+        // 두 번째는 콜라이더 없이 시작하고 기본값대로 무한 직진시킨다.
         zone2 = MakeZone("TriggerZone_B", new Vector3(0f, 0f, -5f), null);
         zone1 = MakeZone("TriggerZone_A", new Vector3(0f, 0f, -8f), zone2);
+        Engine.Set(zone1.GetComponent<ObjectTriggerDualVehicleMovement>(), "infiniteMovement", false);
         BoxCollider box = zone1.AddComponent<BoxCollider>();
         box.center = new Vector3(0f, 1f, 0f);
         box.size = new Vector3(6f, 2f, 2f);

@@ -8,6 +8,9 @@ public class ObjectResetManager : MonoBehaviour
     
     private Dictionary<GameObject, TransformData> initialTransforms = new Dictionary<GameObject, TransformData>();
     
+    // 복원 대기 중인 Rigidbody의 원래 저항
+    private Dictionary<Rigidbody, (float linear, float angular)> originalDampings = new Dictionary<Rigidbody, (float linear, float angular)>();
+    
     // Transform 데이터를 저장하는 구조체
     private struct TransformData
     {
@@ -241,9 +244,11 @@ public class ObjectResetManager : MonoBehaviour
                 rb.linearVelocity = Vector3.zero;
                 rb.angularVelocity = Vector3.zero;
                 
-                // 임시로 매우 높은 저항 설정하여 즉시 정지
-                float originalLinearDamping = rb.linearDamping;
-                float originalAngularDamping = rb.angularDamping;
+                // 임시로 매우 높은 저항 설정하여 즉시 정지 (복원 전에 다시 리셋되면 먼저 저장한 원래 저항을 쓴다)
+                if (!originalDampings.ContainsKey(rb))
+                    originalDampings[rb] = (rb.linearDamping, rb.angularDamping);
+                float originalLinearDamping = originalDampings[rb].linear;
+                float originalAngularDamping = originalDampings[rb].angular;
                 
                 // A damping of 10 holds the body still briefly; RestoreDamping puts the stored
                 // values back after 0.1 seconds.
@@ -352,6 +357,7 @@ public class ObjectResetManager : MonoBehaviour
     private System.Collections.IEnumerator RestoreDamping(Rigidbody rb, float originalLinearDamping, float originalAngularDamping)
     {
         yield return new WaitForSeconds(0.1f); // 0.1초 동안 정지 상태 유지
+        originalDampings.Remove(rb);
         
         // The Unity null check covers a body destroyed during the wait.
         if (rb != null)

@@ -53,6 +53,7 @@ public class ObjectTriggerDualVehicleMovement : MonoBehaviour
     // 초기값 저장
     private float initialVehicle1Duration;
     private float initialVehicle2Duration;
+    private bool initialDurationsSaved = false;                   // Start에서 초기값을 저장했는지 여부
     private int triggerObjectId = -1;
     
     public void Start()
@@ -60,13 +61,14 @@ public class ObjectTriggerDualVehicleMovement : MonoBehaviour
         // 초기값 저장
         initialVehicle1Duration = vehicle1MoveDuration;
         initialVehicle2Duration = vehicle2MoveDuration;
+        initialDurationsSaved = true;
         
         InitializeComponent();
     }
     
     /// <summary>
     /// This can be called again from outside to reset state and reread references. Outside play
-    /// mode it only resets the flags and durations.
+    /// mode it only resets the flags, and the durations once Start has saved them.
     /// </summary>
     public void InitializeComponent()
     {
@@ -76,9 +78,12 @@ public class ObjectTriggerDualVehicleMovement : MonoBehaviour
         shouldStopMoving = false;
         triggerObjectId = -1; // 초기화
         
-        // Duration 초기화
-        vehicle1MoveDuration = initialVehicle1Duration;
-        vehicle2MoveDuration = initialVehicle2Duration;
+        // Duration 초기화 (Start 전에는 저장된 초기값이 없으므로 그대로 둔다)
+        if (initialDurationsSaved)
+        {
+            vehicle1MoveDuration = initialVehicle1Duration;
+            vehicle2MoveDuration = initialVehicle2Duration;
+        }
         
         if (debugMode)
         {
@@ -530,8 +535,8 @@ public class ObjectTriggerDualVehicleMovement : MonoBehaviour
     }
     
     /// <summary>
-    /// speed is in units per second along the vehicle's forward direction. duration is in seconds,
-    /// and a stop request ends the loop early.
+    /// speed is in units per second along the vehicle's forward direction. duration is in seconds
+    /// and is not used with infiniteMovement; a stop request ends the loop early.
     /// </summary>
     IEnumerator MoveVehicle(GameObject vehicle, VehicleController controller, float speed, float duration, string vehicleName)
     {
@@ -547,8 +552,8 @@ public class ObjectTriggerDualVehicleMovement : MonoBehaviour
         // 이동 시간 측정
         float elapsedTime = 0f;
         
-        // 정해진 시간동안 이동 (정지 명령 없을 시)
-        while (elapsedTime < duration && !shouldStopMoving)
+        // 정해진 시간동안, 무한 직진이면 계속 이동 (정지 명령 없을 시)
+        while ((infiniteMovement || elapsedTime < duration) && !shouldStopMoving)
         {
             // VehicleController를 사용하는 경우
             if (controller != null)

@@ -54,6 +54,7 @@ public class SceneTests
     [Fact]
     public void Activation_ByTheCarOnly_MovesBothVehicles_HoldsTheLight_SwitchesOffTheOtherZone_AndIgnoresLaterEntries()
     {
+        Zone(scene.zone1).InitializeComponent(); // 플레이 전 에디터 도구의 호출은 지속 시간을 그대로 둔다
         Play();
         Scene.Enter(scene.zone1, scene.greenA);
         Scene.Run(0.5f);
@@ -79,7 +80,7 @@ public class SceneTests
     }
     
     [Fact]
-    public void Activation_WithoutOtherTriggerObject_SwitchesOffEveryOtherZone_AndMovesABareVehicleByItsTransform()
+    public void Activation_WithoutOtherTriggerObject_SwitchesOffEveryOtherZone_AndMovesABareVehicleOnWithInfiniteMovement()
     {
         GameObject bare = Scene.Make("Bare", Vector3.zero);
         Engine.Set(Zone(scene.zone2), "targetVehicle1", bare);
@@ -88,7 +89,7 @@ public class SceneTests
         Scene.Run(4f);
         
         Assert.False(scene.zone1.activeSelf);
-        At(bare, 0f, 0f, 15f);
+        At(bare, 0f, 0f, 20f);   // 무한 직진: 5 유닛/초 × 4초, 지속 시간 3초를 넘어 계속
     }
     
     [Fact]
