@@ -267,12 +267,12 @@ public class ObjectResetManager : MonoBehaviour
             }
             
             // VehicleController 초기화
-            VehicleController karController = vehicleObj.GetComponent<VehicleController>();
-            if (karController != null)
+            VehicleController vehicleController = vehicleObj.GetComponent<VehicleController>();
+            if (vehicleController != null)
             {
-                karController.SetControl(0f, 0f, false);
-                karController.ManualUpdate();
-                karController.EmergencyStop();
+                vehicleController.SetControl(0f, 0f, false);
+                vehicleController.ManualUpdate();
+                vehicleController.EmergencyStop();
             }
             
             // AI 차량 트리거 재초기화

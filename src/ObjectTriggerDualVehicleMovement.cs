@@ -603,12 +603,12 @@ public class ObjectTriggerDualVehicleMovement : MonoBehaviour
             }
         }
         
-        Rigidbody rb2 = vehicle.GetComponent<Rigidbody>();
-        if (rb2 != null)
+        Rigidbody vehicleRigidbody = vehicle.GetComponent<Rigidbody>();
+        if (vehicleRigidbody != null)
         {
-            rb2.linearVelocity = Vector3.zero;
-            rb2.angularVelocity = Vector3.zero;
-            rb2.Sleep();
+            vehicleRigidbody.linearVelocity = Vector3.zero;
+            vehicleRigidbody.angularVelocity = Vector3.zero;
+            vehicleRigidbody.Sleep();
         }
         
         if (debugMode)
