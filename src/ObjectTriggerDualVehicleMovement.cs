@@ -566,10 +566,9 @@ public class ObjectTriggerDualVehicleMovement : MonoBehaviour
             {
                 // VehicleController가 없는 경우 Rigidbody를 사용한 기본 이동
                 Rigidbody rb = vehicle.GetComponent<Rigidbody>();
-                bool hasRigidbody = rb != null;
                 Vector3 moveDirection = vehicle.transform.forward;
                 
-                if (hasRigidbody)
+                if (rb != null)
                 {
                     // 차량의 forward 방향으로 일정하게 이동
                     rb.linearVelocity = moveDirection * speed;
@@ -597,10 +596,7 @@ public class ObjectTriggerDualVehicleMovement : MonoBehaviour
         {
             controller.SetControl(0, 0, false);
             // 추가적인 정지 처리
-            if (controller.GetType().GetMethod("EmergencyStop") != null)
-            {
-                controller.EmergencyStop();
-            }
+            controller.EmergencyStop();
         }
         
         Rigidbody vehicleRigidbody = vehicle.GetComponent<Rigidbody>();
@@ -626,9 +622,8 @@ public class ObjectTriggerDualVehicleMovement : MonoBehaviour
             Gizmos.color = Color.yellow;
             
             Collider collider = triggerCollider.GetComponent<Collider>();
-            if (collider != null && collider is BoxCollider)
+            if (collider != null && collider is BoxCollider box)
             {
-                BoxCollider box = collider as BoxCollider;
                 // The gizmo matrix is restored so the shapes drawn after this are not drawn in the
                 // collider's local space.
                 Matrix4x4 oldMatrix = Gizmos.matrix;
